@@ -87,7 +87,7 @@ namespace garvoVo.Logic.IXS.AI
                 pointsPerGold[i] = new double[game.Rounds.Count];
                 for (int r = 0; r < game.Rounds.Count; ++r)
                 {
-                    pointsPerGold[i][r] = IXSBaseAI.aiParameters[i, (int)IXSBaseAI.PointsPerGoldParam.INTERCEPT] + IXSBaseAI.aiParameters[i, (int)IXSBaseAI.PointsPerGoldParam.SLOPE] * (game.Rounds.Count - r - 1);
+                    pointsPerGold[i][r] = IXSBaseAI.aiParameters[i, (int)IXSBaseAI.AI_PARAMETER.POINTS_PER_GOLD_INT] + IXSBaseAI.aiParameters[i, (int)IXSBaseAI.AI_PARAMETER.POINTS_PER_GOLD_SLOPE] * (game.Rounds.Count - r - 1);
                 }
             }
 
@@ -163,10 +163,10 @@ namespace garvoVo.Logic.IXS.AI
                 }
             }
             
-            double threshold = IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.PricingThresholdParam.INTERCEPT] + IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.PricingThresholdParam.SLOPE] * gameCopy.CurrentRoundIndex;
+            double threshold = IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.TOTAL_VAL_THRESH_INT] + IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.TOTAL_VAL_THRESH_SLOPE] * gameCopy.CurrentRoundIndex;
             if (tossCost > threshold)
             {
-                int excess = (int)(IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.PricingThresholdParam.GOLD_LOST_ACCEPTANCE] * ((tossCost - threshold) / 2.0));
+                int excess = (int)(IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.EXPENSIVE_FACTOR] * ((tossCost - threshold) / 2.0));
 
                 if (excess > 0)
                 {
@@ -483,9 +483,9 @@ namespace garvoVo.Logic.IXS.AI
             double brochsScore = 0;
             foreach (Region region in player.Regions.Values)
             {
-                if (region.LandscapeType == LandscapeType.Castle)
+                if (region.LandscapeType == LandscapeType.Mountain)
                 {
-                    int size = region.LandscapeObjects[(int)LandscapeObjectType.Brochs];
+                    int size = region.LandscapeObjects[(int)LandscapeObjectType.Broch];
                     if (size == 1)
                     {
                         brochsScore += (region.IsComplete()) ? 1.0 : BROCHS_IN_INCOMPLETE_1;
@@ -562,8 +562,8 @@ namespace garvoVo.Logic.IXS.AI
                     EarnScorePerRessourcesAction action = (EarnScorePerRessourcesAction)game.LandscapeTiles[id].BonusScore;
                     LandscapeObjectType objType = action.RessourceType;
                     int threshold = action.RequiredRessourceAmount;
-                    double amountPerObject = action.GainedScore * (1.0 + IXSBaseAI.estimateCompletionPercentage(game, player.Regions[game.LandscapeTiles[id].RegionIds[(int)FaceType.Center]], roundsLeft, aiPersonality)) / threshold;
-                    double estimatedCount = player.LandscapeObjects[(int)objType] + 2.0 * IXSBaseAI.aiParameters[aiPersonality, (int)IXSBaseAI.TileProbParam.NEW_TILE_SCORING_MODIFIER] * IXSBaseAI.averageObjectsPerTile[(int)objType] * roundsLeft;
+                    double amountPerObject = action.GainedScore * (1.0 + IXSBaseAI.estimateCompletionPercentage(game, player.Regions[game.LandscapeTiles[id].RegionIds[(int)Position.Center]], roundsLeft, aiPersonality)) / threshold;
+                    double estimatedCount = player.LandscapeObjects[(int)objType] + 2.0 * IXSBaseAI.aiParameters[aiPersonality, (int)IXSBaseAI.AI_PARAMETER.ACTIVELY_SEEKING_OBJECT_FACTOR] * IXSBaseAI.averageObjectsPerTile[(int)objType] * roundsLeft;
 
                     scrollScore += amountPerObject * estimatedCount;
                 }
@@ -647,7 +647,7 @@ namespace garvoVo.Logic.IXS.AI
                     case (int)RoundScoringType.SetOfBuildings:
                         int numFarms = player.LandscapeObjects[(int)LandscapeObjectType.Farm];
                         int numLighthouses = player.LandscapeObjects[(int)LandscapeObjectType.Lighthouse];
-                        int numBrochs = player.LandscapeObjects[(int)LandscapeObjectType.Brochs];
+                        int numBrochs = player.LandscapeObjects[(int)LandscapeObjectType.Broch];
                         int minNum = Math.Min(numFarms, Math.Min(numLighthouses, numBrochs));
                         int maxNum = Math.Max(numFarms, Math.Max(numLighthouses, numBrochs));
                         int middleNum = numFarms + numLighthouses + numBrochs - minNum - maxNum;
@@ -703,7 +703,7 @@ namespace garvoVo.Logic.IXS.AI
                     case (int)RoundScoringType.CastleGroup:
                         foreach (Region region in player.Regions.Values)
                         {
-                            if (region.LandscapeType == LandscapeType.Castle)
+                            if (region.LandscapeType == LandscapeType.Mountain)
                             {
                                 foreach (int round in scoresPerRound[scoreI])
                                 {
@@ -726,7 +726,7 @@ namespace garvoVo.Logic.IXS.AI
             {
                 if (region.OpenEdges == 1)
                 {
-                    estimation += IXSBaseAI.aiParameters[aiPersonality, (int) IXSBaseAI.PlayerEvaluationParam.OPEN_REGION];
+                    estimation += IXSBaseAI.aiParameters[aiPersonality, (int) IXSBaseAI.AI_PARAMETER.ONE_OPEN_EDGE];
                 }
             }
             if (numOpenAreasConnected == 0)
@@ -908,12 +908,12 @@ namespace garvoVo.Logic.IXS.AI
                     totalCost += choices[i];
                 }
 
-                double threshold = IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.PricingThresholdParam.INTERCEPT] + IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.PricingThresholdParam.SLOPE] * gameCopy.CurrentRoundIndex;
+                double threshold = IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.TOTAL_VAL_THRESH_INT] + IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.TOTAL_VAL_THRESH_SLOPE] * gameCopy.CurrentRoundIndex;
 
                 double excess = 0;
                 if (totalCost > threshold)
                 {
-                    excess = (int)(IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.PricingThresholdParam.GOLD_LOST_ACCEPTANCE] * ((totalCost - threshold) / 2.0));
+                    excess = (int)(IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.EXPENSIVE_FACTOR] * ((totalCost - threshold) / 2.0));
                 }
                 if (totalCost - 2.0 * excess > gameCopy.Players[playerId].Gold)
                 {

@@ -801,34 +801,34 @@ namespace garvoVo.Logic.IXS.AI
                     }
                     switch (game.RoundScorings[i].Id)
                     {
-                        case (int)EarnPointsPerRoundType.Log:
+                        case (int)RoundScoringType.Squares:
                             break;
-                        case (int)EarnPointsPerRoundType.Oil:
+                        case (int)RoundScoringType.RegionCompleted:
                             break;
-                        case (int)EarnPointsPerRoundType.Fragrance:
+                        case (int)RoundScoringType.Points3:
                             break;
-                        case (int)EarnPointsPerRoundType.Meat:
+                        case (int)RoundScoringType.FarmAnimals:
                             break;
-                        case (int)EarnPointsPerRoundType.MiscScore:
+                        case (int)RoundScoringType.ConnectedCow:
                             break;
-                        case (int)EarnPointsPerRoundType.RemainingTilesInFarm:
+                        case (int)RoundScoringType.LongestLighthouseShip2:
                             break;
-                        case (int)EarnPointsPerRoundType.MiscScore2:
+                        case (int)RoundScoringType.NumberOfConnectedRoadTiles:
                             break;
-                        case (int)EarnPointsPerRoundType.PerEmptySpaceInColumnOfThree:
+                        case (int)RoundScoringType.VirticalLines:
                             break;
-                        case (int)EarnPointsPerRoundType.PerLakePieceInWater:
+                        case (int)RoundScoringType.Points2:
                             break;
-                        case (int)EarnPointsPerRoundType.ScorePerMountainPieceInRegion:
+                        case (int)RoundScoringType.CastleGroup:
                             break;
-                        case (int) EarnPointsPerRoundType.Sheep:
+                        case (int) RoundScoringType.Sheep:
                             totalValue += player.LandscapeObjects[(int) LandscapeObjectType.Sheep]*numberRoundsThrough;
                             break;
-                        case (int) EarnPointsPerRoundType.Brochs:
+                        case (int) RoundScoringType.BrochsSet:
                             // the larger the sum of broch value and this piece's value the better
                             totalValue += piece.GetAllLandscapeObjects(LandscapeObjectType.Broch)*numberRoundsThrough*aiParameters[personality, (int)AI_PARAMETER.PROGRESSIVE_BROCHS];
                             break;
-                        case (int) EarnPointsPerRoundType.SetOfThree:
+                        case (int) RoundScoringType.SetOfBuildings:
                             // progressivley best to put pieces of the same value
                             int cows = player.LandscapeObjects[(int)LandscapeObjectType.Cattle];
                             int lh = player.LandscapeObjects[(int)LandscapeObjectType.Lighthouse];
@@ -869,7 +869,7 @@ namespace garvoVo.Logic.IXS.AI
                                 }
                             }
                             break;
-                        case (int) EarnPointsPerRoundType.WhiskyWhenHighest:
+                        case (int) RoundScoringType.MostWhisky:
                             int numWhisky = piece.GetAllLandscapeObjects(LandscapeObjectType.Whisky);
                             if (numWhisky > 0)
                             {
@@ -883,7 +883,7 @@ namespace garvoVo.Logic.IXS.AI
                                 totalValue += numberRoundsThrough * roundsValStr * numWhisky;
                             }
                             break;
-                        case (int)EarnPointsPerRoundType.ShipWhenHighest:
+                        case (int)RoundScoringType.LongestLighthouseShip:
                             // progressivley best to put pieces of the same value
                             int ships = piece.GetAllLandscapeObjects(LandscapeObjectType.Ship);
                             if (ships > 0)
@@ -898,7 +898,7 @@ namespace garvoVo.Logic.IXS.AI
                                 totalValue += numberRoundsThrough * roundsValStr * ships;
                             }
                             break;
-                        case (int)EarnPointsPerRoundType.GoldWhenHighest:
+                        case (int)RoundScoringType.MostGold:
                             // progressivley best to put pieces of the same value
                             int numMyGold = piece.GetAllLandscapeObjects(LandscapeObjectType.Whisky);
                             if (numMyGold > 0)
@@ -1028,19 +1028,19 @@ namespace garvoVo.Logic.IXS.AI
                     }
                     switch (game.RoundScorings[i].Id)
                     {
-                        case (int)(EarnPointsPerRoundType.Sheep):
+                        case (int)(RoundScoringType.Sheep):
                             break;
-                        case (int)(EarnPointsPerRoundType.Brochs):
+                        case (int)(RoundScoringType.BrochsSet):
                             break;
-                        case (int)(EarnPointsPerRoundType.SetOfThree):
+                        case (int)(RoundScoringType.SetOfBuildings):
                             break;
-                        case (int)(EarnPointsPerRoundType.ShipWhenHighest):
+                        case (int)(RoundScoringType.LongestLighthouseShip):
                             break;
-                        case (int)(EarnPointsPerRoundType.WhiskyWhenHighest):
+                        case (int)(RoundScoringType.MostWhisky):
                             break;
-                        case (int)(EarnPointsPerRoundType.GoldWhenHighest):
+                        case (int)(RoundScoringType.MostGold):
                             break;
-                        case (int)(EarnPointsPerRoundType.Log):
+                        case (int)(RoundScoringType.Squares):
                             int numAdjacent = 0;
                             if (aboveSpace && upSpace && leftSpace)
                                 numAdjacent++;
@@ -1073,7 +1073,7 @@ namespace garvoVo.Logic.IXS.AI
                             }
                             break;
 
-                        case (int)(EarnPointsPerRoundType.Oil):
+                        case (int)(RoundScoringType.RegionCompleted):
                             // calculate the value of a placement here
                             int numImprovedRegions = 0;
                             int numRegionsCompleted = NumRegionsThisTileCompletes(game, player, pieceId, x, y, ref numImprovedRegions, LandscapeType.None, 0);
@@ -1082,7 +1082,7 @@ namespace garvoVo.Logic.IXS.AI
                             totalValue += numRegionsCompleted*numberRoundsThrough + numImprovedRegions*aiParameters[personality, (int)AI_PARAMETER.REDUCE_OPEN_EDGES];
 
                             break;
-                        case (int)(EarnPointsPerRoundType.Fragrance):
+                        case (int)(RoundScoringType.Points3):
                             // calculate the value of a placement here
                             int numImprovedRegions2 = 0;
                             int numRegionsCompleted2 = NumRegionsThisTileCompletes(game, player, pieceId, x, y, ref numImprovedRegions2, LandscapeType.None, 3);
@@ -1093,7 +1093,7 @@ namespace garvoVo.Logic.IXS.AI
 
                             break;
 
-                        case (int)(EarnPointsPerRoundType.Meat):
+                        case (int)(RoundScoringType.FarmAnimals):
 
                             // value this item based on its animal components
                             int animals = piece.GetAllLandscapeObjects(LandscapeObjectType.Sheep) + piece.GetAllLandscapeObjects(LandscapeObjectType.Cattle);
@@ -1137,7 +1137,7 @@ namespace garvoVo.Logic.IXS.AI
 
                             break;
 
-                        case (int)(EarnPointsPerRoundType.MiscScore):
+                        case (int)(RoundScoringType.ConnectedCow):
                             // ignore whether brochs and cattle are created within the valued regions, instead just give animals a small value
                             int numCattle = piece.GetAllLandscapeObjects(LandscapeObjectType.Cattle);
                             if (numCattle > 0 && TileController.HasAnyRoads(piece))
@@ -1154,7 +1154,7 @@ namespace garvoVo.Logic.IXS.AI
                             }
                             break;
 
-                        case (int)(EarnPointsPerRoundType.RemainingTilesInFarm):
+                        case (int)(RoundScoringType.LongestLighthouseShip2):
                             // only concern is connecting ships with a lighthouse or vice versa
                             if (piece.GetAllLandscapeObjects(LandscapeObjectType.Ship) > 0 && piece.GetAllLandscapeObjects(LandscapeObjectType.Lighthouse) > 0)
                             {
@@ -1236,7 +1236,7 @@ namespace garvoVo.Logic.IXS.AI
                             }
                             break;
 
-                        case (int)(EarnPointsPerRoundType.MiscScore2):
+                        case (int)(RoundScoringType.NumberOfConnectedRoadTiles):
                             if (TileController.HasAnyRoads(piece))
                             {
                                 // either this tile connects to a castle or it doesn't and the tile needs to decide based off of random rounds in the future to progressively calculate should easy this tile is to connect
@@ -1250,7 +1250,7 @@ namespace garvoVo.Logic.IXS.AI
                                 }
                             }
                             break;
-                        case (int)(EarnPointsPerRoundType.PerEmptySpaceInColumnOfThree):
+                        case (int)(RoundScoringType.VirticalLines):
                             int numNeighbours = 1;
                             var neighbours = new List<int>();
                             var tiles = new List<int>(player.TileList);
@@ -1276,7 +1276,7 @@ namespace garvoVo.Logic.IXS.AI
                             }
                             break;
 
-                        case (int)(EarnPointsPerRoundType.PerLakePieceInWater):
+                        case (int)(RoundScoringType.Points2):
                             // low priority
                             //  only if the piece has a water on it and the player has that in a region
                             if (TileController.HasLandscapeType(game.LandscapeTiles[pieceId], LandscapeType.Water))
@@ -1295,7 +1295,7 @@ namespace garvoVo.Logic.IXS.AI
                             }
                             break;
 
-                        case (int)(EarnPointsPerRoundType.ScorePerMountainPieceInRegion):
+                        case (int)(RoundScoringType.CastleGroup):
                             int numImprovedMountains = 0;
                             int numMountainsCompleted = NumRegionsThisTileCompletes(game, player, pieceId, x, y, ref numImprovedMountains, LandscapeType.Mountain, 0);
 

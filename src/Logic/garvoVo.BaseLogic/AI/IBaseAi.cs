@@ -1,0 +1,7 @@
+namespace garvoVo.BaseLogic.AI
+{
+    // marks a computer player of any game
+    public interface IBaseAi
+    {
+    }
+}
