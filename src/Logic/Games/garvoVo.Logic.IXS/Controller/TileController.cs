@@ -19,6 +19,24 @@ namespace garvoVo.Logic.IXS.Controller
                 board[37 * order.YPos + order.XPos] = (byte)order.TileId;
             }
 
+            // the empty cells beside a tile; the board's edge stays empty, so every neighbour is on the board
+            var cells = new SortedSet<int>();
+            for (int cell = 0; cell < board.Length; cell++)
+            {
+                if (board[cell] == 255)
+                {
+                    continue;
+                }
+                foreach (int offset in IXSBaseAI.OFFSET4)
+                {
+                    int next = cell + offset;
+                    if (board[next] == 255 && next % 37 > 0 && next % 37 < 36 && next / 37 > 0 && next / 37 < 36)
+                    {
+                        cells.Add(next);
+                    }
+                }
+            }
+
             var choices = new List<ConstructionOrder>();
             foreach (var tileId in tilesToPlace)
             {
@@ -27,15 +45,11 @@ namespace garvoVo.Logic.IXS.Controller
                 for (int orientation = 0; orientation < 4; orientation++)
                 {
                     tile.Orientation = orientation;
-                    // the board's edge stays empty, so every neighbour is on the board
-                    for (int y = 1; y < 36; y++)
+                    foreach (int cell in cells)
                     {
-                        for (int x = 1; x < 36; x++)
+                        if (Fits(game, board, cell, tile))
                         {
-                            if (board[37 * y + x] == 255 && Fits(game, board, 37 * y + x, tile))
-                            {
-                                choices.Add(new ConstructionOrder() { TileId = tileId, XPos = x, YPos = y, Orientation = orientation });
-                            }
+                            choices.Add(new ConstructionOrder() { TileId = tileId, XPos = cell % 37, YPos = cell / 37, Orientation = orientation });
                         }
                     }
                 }
@@ -48,16 +62,14 @@ namespace garvoVo.Logic.IXS.Controller
             return choices;
         }
 
-        // beside at least one tile, every side that meets one matching its landscape type
+        // every side that meets a tile matching its landscape type
         private static bool Fits(Game game, byte[] board, int cell, LandscapeTile tile)
         {
-            bool besideTile = false;
             for (int i = 0; i < 4; i++)
             {
                 int neighbour = board[cell + IXSBaseAI.OFFSET4[i]];
                 if (neighbour != 255)
                 {
-                    besideTile = true;
                     var mine = tile.LandscapeTypes[i];
                     var theirs = game.LandscapeTiles[neighbour].LandscapeTypes[(int)GetOppositePosition((Position)i)];
                     if (mine != theirs && mine != LandscapeType.None && theirs != LandscapeType.None)
@@ -66,7 +78,7 @@ namespace garvoVo.Logic.IXS.Controller
                     }
                 }
             }
-            return besideTile;
+            return true;
         }
 
         public static int GetRegionId(LandscapeTile tile, Position position)
