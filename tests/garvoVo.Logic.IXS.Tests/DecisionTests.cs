@@ -86,6 +86,29 @@ namespace garvoVo.Logic.IXS.Tests
         }
 
         [Fact]
+        public void TilesThatFitNowhereLeaveTheGame()
+        {
+            var game = NewGame();
+            PriceAll(game);
+            BuyNothing(game);
+            var id = game.AwaitingInputFromPlayers[0];
+            var player = game.Players[id];
+            // water tiles, and pasture all around the castle
+            player.TilesToPlace.ForEach(t => Tile(game, t, "WWWWW,00000,0000,,"));
+            foreach (var (x, y, tileId) in new[] { (17, 18, 60), (19, 18, 61), (18, 17, 62), (18, 19, 63) })
+            {
+                Build(game, player, Tile(game, tileId, "PPPPP,00000,0000,,"), x, y);
+            }
+            var ai = new IXSHardAI(game);
+            var messageManager = new RecordingMessageManager() { game = game };
+            ai.DoConstructionPhase(game, messageManager, id, player.TilesToPlace);
+            ai.DoConstructionPhase(game, messageManager, id, player.TilesToPlace);
+            Assert.All(messageManager.Places, o => Assert.Equal(-1, o.XPos));
+            Assert.Empty(player.TilesToPlace);
+            Assert.Empty(player.TilePlacementOrders);
+        }
+
+        [Fact]
         public void SimultaneousMonteCarloRequestsOneOfItsChoices()
         {
             var game = NewGame();

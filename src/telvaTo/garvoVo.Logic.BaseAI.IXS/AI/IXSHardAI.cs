@@ -1135,7 +1135,7 @@ namespace garvoVo.Logic.IXS.AI
                 {
                     throw new Exception("Old orders?");
                 }
-                for (int i = 1; !timeDone && game.GamePhase == GamePhase.ConstructionPhase && i < game.Players[thinkingPlayer].TilesToPlace.Count; ++i)
+                for (int i = 1; !timeDone && game.GamePhase == GamePhase.ConstructionPhase && i < game.Players[thinkingPlayer].TilesToPlace.Count && bestMoveChain[i] != null; ++i)
                 {
                     archivedOrders.Add(bestMoveChain[i].placingChoice);
                 }
