@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using garvoVo.BaseLogic.Helpers;
 using garvoVo.Logic.IXS.Model;
+using garvoVo.Logic.IXS.Model.Actions;
 
 namespace garvoVo.Logic.IXS.Controller
 {
@@ -208,7 +209,7 @@ namespace garvoVo.Logic.IXS.Controller
             }
             while (game.RoundDescription.EnqueuedActions.Count > 0)
             {
-                ActionController.DoFollowupAction(new Model.Actions.IXSActionBase(), game, game.Players[game.PlayerGuidsSorted[0]], messageManager);
+                ActionController.DoFollowupAction(new IXSActionBase(), game, game.Players[game.PlayerGuidsSorted[0]], messageManager);
             }
 
             if (lastRound)
