@@ -12,22 +12,6 @@ namespace garvoVo.Logic.IXS.Tests
     // each decision of IXSHardAI on a set-up 2-player game
     public class DecisionTests
     {
-        public static void PriceAll(Game game)
-        {
-            foreach (var id in game.PlayerOrder)
-            {
-                GameController.SetPrice(game, id, new List<int> { -1, 2, 1 });
-            }
-        }
-
-        public static void BuyNothing(Game game)
-        {
-            foreach (var id in game.PlayerOrder)
-            {
-                GameController.Purchase(game, id, Guid.Empty, -1);
-            }
-        }
-
         [Fact]
         public void SetPricePhaseRequestsOneOfItsChoices()
         {

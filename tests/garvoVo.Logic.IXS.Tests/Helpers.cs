@@ -66,6 +66,23 @@ namespace garvoVo.Logic.IXS.Tests
             return id;
         }
 
+        // every player discards its first tile and prices the others 2 and 1
+        public static void PriceAll(Game game)
+        {
+            foreach (var id in game.PlayerOrder)
+            {
+                GameController.SetPrice(game, id, new List<int> { -1, 2, 1 });
+            }
+        }
+
+        public static void BuyNothing(Game game)
+        {
+            foreach (var id in game.PlayerOrder)
+            {
+                GameController.Purchase(game, id, Guid.Empty, -1);
+            }
+        }
+
         public static void Build(Game game, Player player, int tileId, int x, int y, int orientation = 0)
         {
             TileController.PlaceTile(game, player, new ConstructionOrder() { TileId = tileId, XPos = x, YPos = y, Orientation = orientation });

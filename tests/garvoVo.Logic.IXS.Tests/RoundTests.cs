@@ -5,7 +5,6 @@ using garvoVo.Logic.IXS.AI;
 using garvoVo.Logic.IXS.Controller;
 using garvoVo.Logic.IXS.Model;
 using Xunit;
-using static garvoVo.Logic.IXS.Tests.DecisionTests;
 using static garvoVo.Logic.IXS.Tests.Kingdom;
 
 namespace garvoVo.Logic.IXS.Tests
