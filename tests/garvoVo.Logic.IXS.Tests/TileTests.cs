@@ -22,7 +22,7 @@ namespace garvoVo.Logic.IXS.Tests
             foreach (var player in game.Players.Values)
             {
                 Assert.Equal(5, player.Gold);
-                Assert.True(game.LandscapeTiles[player.Tiles[GameController.CASTLE_CELL]].ConnectedToCastle);
+                Assert.True(game.LandscapeTiles[player.Tiles[37 * 18 + 18]].ConnectedToCastle);
                 Assert.Equal(3, player.AvailableTiles.Count);
                 foreach (var tileId in player.AvailableTiles)
                 {
@@ -102,7 +102,7 @@ namespace garvoVo.Logic.IXS.Tests
             Assert.Equal(2, player.LandscapeObjects[(int)LandscapeObjectType.Sheep]);
             // a: left and down open; b: up, left, right; c: left, right
             Assert.Equal(7, region.OpenEdges);
-            Assert.Equal(3, player.Regions[game.LandscapeTiles[player.Tiles[GameController.CASTLE_CELL]].RegionIds[0]].OpenEdges);
+            Assert.Equal(3, player.Regions[game.LandscapeTiles[player.Tiles[37 * 18 + 18]].RegionIds[0]].OpenEdges);
 
             // a lake in a pasture: a central region, complete at once
             int lake = Tile(game, 43, "PPPPW,00001,0000,Ship:4,");

@@ -11,7 +11,6 @@ namespace garvoVo.Logic.IXS.Controller
     public static class GameController
     {
         public const int INCOME = 5;
-        public const int CASTLE_CELL = 37 * 18 + 18;
 
         public static Game NewGame(int numPlayers, int seed)
         {
