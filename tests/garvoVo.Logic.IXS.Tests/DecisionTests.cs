@@ -93,9 +93,10 @@ namespace garvoVo.Logic.IXS.Tests
         }
 
         [Fact]
-        public void SimultaneousMonteCarloRequestsOneOfItsChoices()
+        public void SimultaneousMonteCarloRequestsOneOfItsChoicesAfterAnotherHasPriced()
         {
             var game = NewGame();
+            GameController.SetPrice(game, game.AwaitingInputFromPlayers[0], new List<int> { 1, -1, 4 });
             var id = game.AwaitingInputFromPlayers[0];
             var messageManager = new RecordingMessageManager();
             new IXSHardAI(game).SimultaneousMonteCarlo(game, messageManager, id);

@@ -23,18 +23,22 @@ namespace garvoVo.Logic.IXS.Tests
         }
 
         [Fact]
-        public void PricesSetCoinsBesideTilesAndGiveThemBack()
+        public void PricesTakeTheCoinsWhenTheLastPlayerHasPriced()
         {
             var game = NewGame();
             var player = First(game);
+            var other = game.Players[game.PlayerOrder[1]];
+            int gold = player.Gold, otherGold = other.Gold;
             GameController.SetPrice(game, player.Id, new List<int> { -1, 2, 1 });
-            Assert.Equal(2, player.Gold);
+            Assert.Equal(gold, player.Gold);
+            // a second price of the same player replaces the first
             GameController.SetPrice(game, player.Id, new List<int> { 1, -1, 1 });
-            Assert.Equal(3, player.Gold);
+            Assert.Equal(gold, player.Gold);
             Assert.Equal(GamePhase.SetPricePhase, game.GamePhase);
 
-            var other = game.Players[game.PlayerOrder[1]];
             GameController.SetPrice(game, other.Id, new List<int> { 3, 1, -1 });
+            Assert.Equal(gold - 2, player.Gold);
+            Assert.Equal(otherGold - 4, other.Gold);
             // the discarded tiles go back into the bag
             Assert.Equal(new[] { player.AvailableTiles[1], other.AvailableTiles[2] }.OrderBy(t => t), game.Bag.Skip(game.Bag.Count - 2).OrderBy(t => t));
             Assert.Equal(GamePhase.PurchasingPhase, game.GamePhase);

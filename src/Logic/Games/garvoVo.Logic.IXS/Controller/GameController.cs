@@ -89,14 +89,11 @@ namespace garvoVo.Logic.IXS.Controller
             game.UndoActions[game.UndoActions.Count - 1].ValueCopy(game);
         }
 
-        // prices: one -1 (discarded), the coins of the others set beside the tiles
+        // prices: one -1 (discarded); the coins of the others are set beside the tiles when all have priced
         public static void SetPrice(Game game, Guid playerId, List<int> prices)
         {
             Record(game);
-            var player = game.Players[playerId];
-            player.Gold += player.TilePrices.Where(p => p > 0).Sum();
-            player.TilePrices = new List<int>(prices);
-            player.Gold -= prices.Where(p => p > 0).Sum();
+            game.Players[playerId].TilePrices = new List<int>(prices);
             game.AwaitingInputFromPlayers.Remove(playerId);
             if (game.AwaitingInputFromPlayers.Count > 0)
             {
@@ -105,6 +102,7 @@ namespace garvoVo.Logic.IXS.Controller
 
             foreach (var p in game.Players.Values)
             {
+                p.Gold -= p.TilePrices.Where(price => price > 0).Sum();
                 for (int i = 0; i < p.TilePrices.Count; i++)
                 {
                     if (p.TilePrices[i] < 0)
