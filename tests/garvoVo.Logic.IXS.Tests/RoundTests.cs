@@ -51,19 +51,21 @@ namespace garvoVo.Logic.IXS.Tests
             var game = NewGame();
             var buyer = First(game);
             var seller = game.Players[game.PlayerOrder[1]];
-            PriceAll(game);
+            GameController.SetPrice(game, buyer.Id, new List<int> { -1, 2, 1 });
+            // a tile priced 0 is kept like any other
+            GameController.SetPrice(game, seller.Id, new List<int> { -1, 2, 0 });
             int tileId = seller.AvailableTiles[1];
             GameController.Purchase(game, buyer.Id, seller.Id, tileId);
             Assert.Equal(0, buyer.Gold);
             // the price and the coins beside the tile
-            Assert.Equal(2 + 4, seller.Gold);
+            Assert.Equal(3 + 4, seller.Gold);
             Assert.Equal(new[] { seller.Id }, game.AwaitingInputFromPlayers);
 
             GameController.Purchase(game, seller.Id, Guid.Empty, -1);
             Assert.Equal(GamePhase.ConstructionPhase, game.GamePhase);
             Assert.Equal(new[] { tileId, buyer.AvailableTiles[1], buyer.AvailableTiles[2] }, buyer.TilesToPlace);
             Assert.Equal(new[] { seller.AvailableTiles[2] }, seller.TilesToPlace);
-            Assert.Equal(6, seller.Gold);
+            Assert.Equal(7, seller.Gold);
         }
 
         [Fact]

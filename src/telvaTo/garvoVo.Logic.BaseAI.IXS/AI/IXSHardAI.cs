@@ -672,7 +672,7 @@ namespace garvoVo.Logic.IXS.AI
                         break;
                     case (int)RoundScoringType.MostGold:
                         double diff = IXSBaseAI.DifferenceFromTop2OfResource(gameCopy, player, LandscapeObjectType.COUNT);
-                        double goldBonus = MOST_OBJECTS_INTERCEPT + MOST_GOLD_SLOPE * diff;
+                        double goldBonus = MOST_GOLD_INTERCEPT + MOST_GOLD_SLOPE * diff;
                         goldBonus = Math.Min(5, goldBonus);
                         goldBonus = Math.Max((gameCopy.Players.Count == 2) ? 2 : 0, goldBonus);
                         estimation += bonusForExtraTile * goldBonus;

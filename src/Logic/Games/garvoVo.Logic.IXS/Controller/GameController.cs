@@ -140,7 +140,7 @@ namespace garvoVo.Logic.IXS.Controller
             {
                 for (int i = 0; i < p.TilePrices.Count; i++)
                 {
-                    if (p.TilePrices[i] > 0)
+                    if (p.TilePrices[i] >= 0)
                     {
                         p.TilesToPlace.Add(p.AvailableTiles[i]);
                     }
