@@ -151,8 +151,8 @@ namespace garvoVo.Logic.IXS.AI
 
         public static void CalculateQuickPricesAndDeltas(Model.Game game, Guid playerId, int myIndex, double[][] valueToEachPlayer, ref double[] valueDelta, ref int[] estimatedGoldValues, ref int lowestValueDeltaIndex, double pointsPerGold, double averageGold, int aiPersonality)
         {
-            var maxValDiffVect = new double[3];
-            var mostValueableTileVect = new double[3];
+            var maxOtherValueVect = new double[3];
+            var myValueVect = new double[3];
             var minValueDelta = 999999999.0;
             
             double goldDampener = 1.0;
@@ -182,28 +182,28 @@ namespace garvoVo.Logic.IXS.AI
                     //  record the value of playing the piece for the desired player
                     if (i == myIndex)
                     {
-                        mostValueableTileVect[tileIterator] = valueToEachPlayer[i][pieceId];
+                        myValueVect[tileIterator] = valueToEachPlayer[i][pieceId];
                     }
                         //  if the value is worth more to this player, add it
-                    else if (valueToEachPlayer[i][pieceId] > maxValDiffVect[tileIterator])
+                    else if (valueToEachPlayer[i][pieceId] > maxOtherValueVect[tileIterator])
                     {
-                        maxValDiffVect[tileIterator] = valueToEachPlayer[i][pieceId];
+                        maxOtherValueVect[tileIterator] = valueToEachPlayer[i][pieceId];
                     }
                 }
 
                 // worth relatively speaking
-                valueDelta[tileIterator] = (mostValueableTileVect[tileIterator] - maxValDiffVect[tileIterator]*0.999)/pointsPerGold;
+                valueDelta[tileIterator] = (myValueVect[tileIterator] - maxOtherValueVect[tileIterator]*0.999)/pointsPerGold;
                 
 
                 // adjust this fake price for wealthy AI's
-                var goldUnderAverage = game.Players[playerId].Gold - averageGold;
+                var goldAboveAverage = game.Players[playerId].Gold - averageGold;
                 var slopeValue = 0.15;
                 // if you are above averages gold, you are considered worth more
-                if (goldUnderAverage > 0)
-                    valueDelta[tileIterator] += goldUnderAverage*mostValueableTileVect[tileIterator]*slopeValue/pointsPerGold;
+                if (goldAboveAverage > 0)
+                    valueDelta[tileIterator] += goldAboveAverage*myValueVect[tileIterator]*slopeValue/pointsPerGold;
                     // if you are below averages gold, you are considered worth less
                 else
-                    valueDelta[tileIterator] += goldUnderAverage * maxValDiffVect[tileIterator] * slopeValue /
+                    valueDelta[tileIterator] += goldAboveAverage * maxOtherValueVect[tileIterator] * slopeValue /
                                                 pointsPerGold;
 
                 
@@ -215,7 +215,7 @@ namespace garvoVo.Logic.IXS.AI
                 }
 
                 // calculate what we think the tile should be worth
-                estimatedGoldValues[tileIterator] = (int)(goldDampener * (currentValPredWeight * mostValueableTileVect[tileIterator] + maxValPredWeight * maxValDiffVect[tileIterator]) / pointsPerGold + 0.5);
+                estimatedGoldValues[tileIterator] = (int)(goldDampener * (currentValPredWeight * myValueVect[tileIterator] + maxValPredWeight * maxOtherValueVect[tileIterator]) / pointsPerGold + 0.5);
             }
         }
 
@@ -232,7 +232,7 @@ namespace garvoVo.Logic.IXS.AI
             else if (regionType == LandscapeType.Farmland)
                 slope = -0.06726;
 
-            return Math.Max(0.0, 1.0 - Math.Exp(-0.4 + slope * (double)turnsToGo / (openEdges - 0.525)));
+            return Math.Max(0.0, 1.0 - Math.Exp(-0.4 + slope * turnsToGo / (openEdges - 0.525)));
         }
 
         public static double estimateCompletionPercentage(Model.Game game, Region region, int turnsToGo, int personality)
@@ -477,7 +477,7 @@ namespace garvoVo.Logic.IXS.AI
 
         public static int numOpenAreasConnected(Model.Game game, Player player)
         {
-            bool[] tideTouched = new bool[1369];
+            bool[] cellTouched = new bool[1369];
             int total = 0;
             for (int location = 0; location < player.Tiles.Length; location++)
             {
@@ -487,28 +487,28 @@ namespace garvoVo.Logic.IXS.AI
                     if (game.LandscapeTiles[tileId].ConnectedToCastle)
                     {
                         int neighbourLocation = location + IXSBaseAI.OFFSET4[0];
-                        if (player.Tiles[neighbourLocation] == 255 && tideTouched[neighbourLocation] == false && game.LandscapeTiles[tileId].Roads[0][0])
+                        if (player.Tiles[neighbourLocation] == 255 && cellTouched[neighbourLocation] == false && game.LandscapeTiles[tileId].Roads[0][0])
                         {
                             total++;
-                            tideTouched[neighbourLocation] = true;
+                            cellTouched[neighbourLocation] = true;
                         }
                         neighbourLocation = location + IXSBaseAI.OFFSET4[1];
-                        if (player.Tiles[neighbourLocation] == 255 && tideTouched[neighbourLocation] == false && game.LandscapeTiles[tileId].Roads[1][1])
+                        if (player.Tiles[neighbourLocation] == 255 && cellTouched[neighbourLocation] == false && game.LandscapeTiles[tileId].Roads[1][1])
                         {
                             total++;
-                            tideTouched[neighbourLocation] = true;
+                            cellTouched[neighbourLocation] = true;
                         }
                         neighbourLocation = location + IXSBaseAI.OFFSET4[2];
-                        if (player.Tiles[neighbourLocation] == 255 && tideTouched[neighbourLocation] == false && game.LandscapeTiles[tileId].Roads[2][2])
+                        if (player.Tiles[neighbourLocation] == 255 && cellTouched[neighbourLocation] == false && game.LandscapeTiles[tileId].Roads[2][2])
                         {
                             total++;
-                            tideTouched[neighbourLocation] = true;
+                            cellTouched[neighbourLocation] = true;
                         }
                         neighbourLocation = location + IXSBaseAI.OFFSET4[3];
-                        if (player.Tiles[neighbourLocation] == 255 && tideTouched[neighbourLocation] == false && game.LandscapeTiles[tileId].Roads[3][3])
+                        if (player.Tiles[neighbourLocation] == 255 && cellTouched[neighbourLocation] == false && game.LandscapeTiles[tileId].Roads[3][3])
                         {
                             total++;
-                            tideTouched[neighbourLocation] = true;
+                            cellTouched[neighbourLocation] = true;
                         }
                     }
                 }
@@ -575,8 +575,8 @@ namespace garvoVo.Logic.IXS.AI
                 int neighbourLocation = location + OFFSET4[i];
                 if (player.Tiles[neighbourLocation] != 255)
                 {
-                    var tileId = game.LandscapeTiles[player.Tiles[neighbourLocation]];
-                    globalRegionsTouched[i] = garvoVo.Logic.IXS.Controller.TileController.GetRegionId(tileId,
+                    var neighbourTile = game.LandscapeTiles[player.Tiles[neighbourLocation]];
+                    globalRegionsTouched[i] = garvoVo.Logic.IXS.Controller.TileController.GetRegionId(neighbourTile,
                                 garvoVo.Logic.IXS.Controller.TileController.GetOppositePosition(
                                     (Position)i));
                     // jump this region 
@@ -781,9 +781,8 @@ namespace garvoVo.Logic.IXS.AI
             {
                 if (roundsThrough[i].Count != 0)
                 {
-                    double numberRoundsThrough = roundsThrough[i].Count;
+                    double numberRoundsThrough = 0;
                     var roundValues = new double[6]{0.55, 0.55, 0.75, 0.95, 1.15, 1.35 };
-                    numberRoundsThrough = 0;
                     for (int round = game.CurrentRoundIndex; round < game.Rounds.Count; round++)
                     {
                         foreach (var r in game.Rounds[round])
@@ -926,7 +925,7 @@ namespace garvoVo.Logic.IXS.AI
             }
 
             // future scrolling bonus objects:
-            var scrollValue = new double[8];
+            var scrollValue = new double[(int)LandscapeObjectType.COUNT];
             int roundsToGo = game.Rounds.Count - game.CurrentRoundIndex - 1;
             for (int j = 0; j < scrollValue.Length; j++)
             {
@@ -971,7 +970,7 @@ namespace garvoVo.Logic.IXS.AI
             int position = 37*y + x;
 
             // the value resulting from adjoining tiles
-            int above = position - 37 - 1;
+            int upLeft = position - 37 - 1;
             int up = position - 37;
             int upRight = position - 37 + 1;
             int left = position - 1;
@@ -980,7 +979,7 @@ namespace garvoVo.Logic.IXS.AI
             int downRight = position + 37 + 1;
             int downLeft = position + 37 - 1;
 
-            bool aboveSpace = above >= 0 && player.Tiles[above] != 255;
+            bool upLeftSpace = upLeft >= 0 && player.Tiles[upLeft] != 255;
             bool upSpace = up >= 0 && player.Tiles[up] != 255;
             bool upRightSpace = upRight >= 0 && player.Tiles[upRight] != 255;
             bool leftSpace = left >= 0 && player.Tiles[left] != 255;
@@ -1008,9 +1007,8 @@ namespace garvoVo.Logic.IXS.AI
             {
                 if (roundsThrough[i].Count != 0)
                 {
-                    double numberRoundsThrough = roundsThrough[i].Count;
+                    double numberRoundsThrough = 0;
                     var roundValues = new double[6] { 0.55, 0.55, 0.75, 0.95, 1.15, 1.35 };
-                    numberRoundsThrough = 0;
                     for (int round = game.CurrentRoundIndex; round < game.Rounds.Count; round++)
                     {
                         foreach (var r in game.Rounds[round])
@@ -1042,7 +1040,7 @@ namespace garvoVo.Logic.IXS.AI
                             break;
                         case (int)(RoundScoringType.Squares):
                             int numAdjacent = 0;
-                            if (aboveSpace && upSpace && leftSpace)
+                            if (upLeftSpace && upSpace && leftSpace)
                                 numAdjacent++;
                             if (upRightSpace && upSpace && rightSpace)
                                 numAdjacent++;
@@ -1086,10 +1084,10 @@ namespace garvoVo.Logic.IXS.AI
                             // calculate the value of a placement here
                             int numImprovedRegions2 = 0;
                             int numRegionsCompleted2 = NumRegionsThisTileCompletes(game, player, pieceId, x, y, ref numImprovedRegions2, LandscapeType.None, 3);
-                            int numStateCreated = numSize2RegionsCreated(game, player, piece, position);
+                            int numSize2Created = numSize2RegionsCreated(game, player, piece, position);
 
                             // value regions completed - the number of size 2 regions prohibited
-                            totalValue += 3.0 * (numRegionsCompleted2 - numStateCreated * aiParameters[personality, (int)AI_PARAMETER.SIZE_2_REGION_FACTOR]) * numberRoundsThrough + numImprovedRegions2 * aiParameters[personality, (int)AI_PARAMETER.REDUCE_OPEN_EDGES];
+                            totalValue += 3.0 * (numRegionsCompleted2 - numSize2Created * aiParameters[personality, (int)AI_PARAMETER.SIZE_2_REGION_FACTOR]) * numberRoundsThrough + numImprovedRegions2 * aiParameters[personality, (int)AI_PARAMETER.REDUCE_OPEN_EDGES];
 
                             break;
 
@@ -1312,7 +1310,7 @@ namespace garvoVo.Logic.IXS.AI
             }
 
             // consider value of this tile advancing the positions of scrolling objects
-            double[] advancedValues = new double[8];
+            double[] advancedValues = new double[(int)LandscapeObjectType.COUNT];
             if (helpedIncreaseScrollValue(game, player, pieceId, x, y, ref advancedValues, personality))
             {
                 int roundsToGo = game.Rounds.Count - game.CurrentRoundIndex - 1;
