@@ -124,7 +124,7 @@ namespace garvoVo.Logic.IXS.AI
             double[] estimatedGains = new double[3];
             int[] choices = new int[3];
             List<int> toChoose = new List<int>();
-            int tossCost = 0;
+            int totalCost = 0;
             double averageGold = 0;
             foreach (KeyValuePair<System.Guid, Player> pair in gameCopy.Players)
             {
@@ -134,7 +134,7 @@ namespace garvoVo.Logic.IXS.AI
 
             int tossIndex = -1;
             double pointsPerGoldHere = pointsPerGold[aiPersonality][gameCopy.CurrentRoundIndex];
-            int numCollapseRounds = 0;
+            int numMostGoldRounds = 0;
 
             for (int i = gameCopy.CurrentRoundIndex; i < gameCopy.Rounds.Count; ++i)
             {
@@ -142,11 +142,11 @@ namespace garvoVo.Logic.IXS.AI
                 {
                     if (gameCopy.RoundScorings[scoringIndex].Id == (int)RoundScoringType.MostGold)
                     {
-                        numCollapseRounds++;
+                        numMostGoldRounds++;
                     }
                 }
             }
-            pointsPerGoldHere += numCollapseRounds * 0.1;
+            pointsPerGoldHere += numMostGoldRounds * 0.1;
 
             IXSBaseAI.CalculateQuickPricesAndDeltas(gameCopy, playerId, pIndex, valueToEachPlayer, ref estimatedGains, ref choices, ref tossIndex, pointsPerGoldHere, averageGold, aiPersonality);
 
@@ -159,14 +159,14 @@ namespace garvoVo.Logic.IXS.AI
                 else //to make sure we have enough gold
                 {
                     toChoose.Add(Math.Max(1, choices[i]));
-                    tossCost += toChoose.Last();
+                    totalCost += toChoose.Last();
                 }
             }
             
             double threshold = IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.TOTAL_VAL_THRESH_INT] + IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.TOTAL_VAL_THRESH_SLOPE] * gameCopy.CurrentRoundIndex;
-            if (tossCost > threshold)
+            if (totalCost > threshold)
             {
-                int excess = (int)(IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.EXPENSIVE_FACTOR] * ((tossCost - threshold) / 2.0));
+                int excess = (int)(IXSBaseAI.aiParameters[this.aiPersonality, (int) IXSBaseAI.AI_PARAMETER.EXPENSIVE_FACTOR] * ((totalCost - threshold) / 2.0));
 
                 if (excess > 0)
                 {
@@ -175,21 +175,21 @@ namespace garvoVo.Logic.IXS.AI
                         if(toChoose[i] >= excess + 1)
                         {
                             toChoose[i] -= excess;
-                            tossCost -= excess;
+                            totalCost -= excess;
                         }
                         else if (toChoose[i] > 1)
                         {
-                            tossCost -= toChoose[i] - 1;
+                            totalCost -= toChoose[i] - 1;
                             toChoose[i] = 1;
                         }
                     }
                 }
             }
-            while (tossCost > gameCopy.Players[playerId].Gold)
+            while (totalCost > gameCopy.Players[playerId].Gold)
             {
                 for (int i = 0; i < 3; ++i)
                 {
-                    if (toChoose[i] > 1) { toChoose[i]--; tossCost--; }
+                    if (toChoose[i] > 1) { toChoose[i]--; totalCost--; }
                 }
             }
             if (!IXSBaseAI.listContainsIntList(possibilities, toChoose))
@@ -505,11 +505,9 @@ namespace garvoVo.Logic.IXS.AI
 
         private double FarmAnimalScoring(Player player, Game game)
         {   //counting animals adjacent to full farms, plus other animals halfway
-            int totalAnimals = player.LandscapeObjects[3] + player.LandscapeObjects[0];
+            int totalAnimals = player.LandscapeObjects[(int)LandscapeObjectType.Cattle] + player.LandscapeObjects[(int)LandscapeObjectType.Sheep];
 
-            List<int> placeholder = new List<int>();
-
-            int animalScore = ActionController.GetScoreForAnimalsNextToFarms(player, game, placeholder);
+            int animalScore = ActionController.GetScoreForAnimalsNextToFarms(player, game, new List<int>());
 
             return animalScore + ANIMALS_WITHOUT_FARMS * (totalAnimals - animalScore);
         }
@@ -841,7 +839,7 @@ namespace garvoVo.Logic.IXS.AI
                 killerMove[1, 0] = new Move();
                 killerCounter[0, 0] = killerCounter[1, 0] = 0;
 
-                alpha = -31000;
+                alpha = -INF;
                 beta = INF;
 
                 currDepth = 0;
@@ -926,7 +924,7 @@ namespace garvoVo.Logic.IXS.AI
                 }
 
                 bool redo = true;
-                int temporaryDepth = 5;
+                int maxDifAbove = 5;
                 while (redo)
                 {
                     for (int j = possibilities.Count - 1; j >= 0; --j)
@@ -936,7 +934,7 @@ namespace garvoVo.Logic.IXS.AI
                             if (possibilities[j][i] >= 0)
                             {
                                 int dif = possibilities[j][i] - choices[i];
-                                if (dif > temporaryDepth || dif < -5)
+                                if (dif > maxDifAbove || dif < -5)
                                 {
                                     possibilities.RemoveAt(j);
                                     break;
@@ -947,7 +945,7 @@ namespace garvoVo.Logic.IXS.AI
                     if (possibilities.Count < MAX_DEPTH)
                     {
                         possibilities = IXSBaseAI.GetAllSetPricePhaseChoices(gameCopy, playerId);
-                        temporaryDepth = 999;
+                        maxDifAbove = 999;
                         for (int i = 0; i < 3; ++i)
                         {
                             choices[i] /= 2;
@@ -1025,15 +1023,15 @@ namespace garvoVo.Logic.IXS.AI
                 }
             }
 
-            double lifeStretch = 0.6;
-            double returnFine = 1.1f * (lifeStretch - (double)(bestCount - nextCount) / (maxSim - numSim)) / (1 + lifeStretch);
-            if (returnFine <= 0)
+            double requiredLeadShare = 0.6;
+            double nextCheckShare = 1.1f * (requiredLeadShare - (double)(bestCount - nextCount) / (maxSim - numSim)) / (1 + requiredLeadShare);
+            if (nextCheckShare <= 0)
             {
                 return true;
             }
             else
             {
-                nextCheck = (int)(numSim + returnFine * (maxSim - numSim) + 1);
+                nextCheck = (int)(numSim + nextCheckShare * (maxSim - numSim) + 1);
                 return false;
             }
         }
@@ -1094,7 +1092,7 @@ namespace garvoVo.Logic.IXS.AI
                 killerMove[1, 0] = new Move();
                 killerCounter[0, 0] = killerCounter[1, 0] = 0;
 
-                alpha = -31000;
+                alpha = -INF;
                 beta = INF;
 
                 currDepth = 0;
@@ -1146,7 +1144,7 @@ namespace garvoVo.Logic.IXS.AI
 
             //finding all possible moves
             List<Move> moves = new List<Move>();
-            thinkingPlayerScore = -31000;
+            thinkingPlayerScore = -INF;
             switch (game.GamePhase)
             {
                 case GamePhase.SetPricePhase:
@@ -1204,7 +1202,7 @@ namespace garvoVo.Logic.IXS.AI
 
                 if (gameCopy.GamePhase == GamePhase.ConstructionPhase && possibleMove.placingChoice.XPos < 0 && idHere == thinkingPlayer) //not going to choose this
                 {
-                    thinkingPlayerScore = -30000;
+                    thinkingPlayerScore = -WIN;
                 }
                 else
                 {
@@ -1308,13 +1306,13 @@ namespace garvoVo.Logic.IXS.AI
                     int countNeighbours = 3;
 
                     int R = C + 1;                  //Check Right
-                    int DL = C + 37;               //Check Down-Left
+                    int D = C + 37;                //Check Down
                     int DR = C + 38;                 //Check Down-Right
 
                     if (R >= activeplayer.Tiles.Length || activeplayer.Tiles[R] == 255)
                         countNeighbours--;
 
-                    if (DL >= activeplayer.Tiles.Length || activeplayer.Tiles[DL] == 255)
+                    if (D >= activeplayer.Tiles.Length || activeplayer.Tiles[D] == 255)
                         countNeighbours--;
 
                     if (DR >= activeplayer.Tiles.Length || activeplayer.Tiles[DR] == 255)
